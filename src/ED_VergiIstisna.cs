@@ -164,11 +164,17 @@ namespace pumaEDevlet
         }
 
         /// <summary>
-        /// This method always returns 0 and runs no query.
+        /// Returns the number of NesneVergiIstisna rows whose IstisnaKod is this Kod.
         /// </summary>
         public Int64 InUse(SqlConnection scn, SqlTransaction trn)
      {
       Int64 lRC = 0;
+
+      SqlCommand cmd = new SqlCommand("select count(*) from NesneVergiIstisna where IstisnaKod=@IstisnaKod", scn, trn);
+      cmd.Parameters.AddWithValue("@IstisnaKod", m_intKod);
+      lRC = (int) cmd.ExecuteScalar();
+      cmd.Dispose();
+
       return lRC;
     }
 

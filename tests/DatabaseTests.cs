@@ -76,6 +76,19 @@ public class DatabaseTests
   }
 
   [Fact]
+  public void VergiIstisna_InUse_CountsLinesWithThatCode()
+  {
+    using SqlConnection scn = m_db.Open();
+    SqlTransaction trn = scn.BeginTransaction();
+
+    ED_VergiIstisna vi = new ED_VergiIstisna(777);
+    Assert.Equal(0, vi.InUse(scn, trn));
+    Ok(new NesneVergiIstisna("IU", 1, 1) { IstisnaKod = 777 }.Save(scn, trn));
+    Assert.Equal(1, vi.InUse(scn, trn));
+    trn.Commit();
+  }
+
+  [Fact]
   public void Lists_LoadWithWhereAndOrder()
   {
     using SqlConnection scn = m_db.Open();
