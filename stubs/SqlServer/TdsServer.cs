@@ -410,8 +410,7 @@ namespace pumaSqlServerStub
       foreach (string sTable in lstTables)
       {
         bwTables.Write((byte) 1);
-        bwTables.Write((ushort) sTable.Length);
-        bwTables.Write(Encoding.Unicode.GetBytes(sTable));
+        WriteUsVarChar(bwTables, sTable);
       }
       WriteToken(0xA4, bwTables);
       WriteToken(0xA5, bwInfo);
@@ -447,8 +446,7 @@ namespace pumaSqlServerStub
       bw.Write(50000);
       bw.Write((byte) 1);
       bw.Write((byte) 16);
-      bw.Write((ushort) Message.Length);
-      bw.Write(Encoding.Unicode.GetBytes(Message));
+      WriteUsVarChar(bw, Message);
       WriteBVarChar(bw, "SQL Server stand-in");
       WriteBVarChar(bw, "");
       bw.Write(1);
@@ -482,6 +480,12 @@ namespace pumaSqlServerStub
     private static void WriteBVarChar(BinaryWriter bw, string s)
     {
       bw.Write((byte) s.Length);
+      bw.Write(Encoding.Unicode.GetBytes(s));
+    }
+
+    private static void WriteUsVarChar(BinaryWriter bw, string s)
+    {
+      bw.Write((ushort) s.Length);
       bw.Write(Encoding.Unicode.GetBytes(s));
     }
   }
