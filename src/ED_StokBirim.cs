@@ -42,9 +42,9 @@ namespace pumaEDevlet
       Init();
       m_strKod = Kod;
       // A single quote inside Kod is doubled so the literal stays closed. For example, a key of
-      // A'B becomes 'A''B'. The ResultInfo that Load returns is discarded, so a failed or empty
-      // lookup leaves Isim as "".
-      Load(scn, trn, "Kod='" + m_strKod.ToString().Replace("'", "''") + "'");
+      // A'B becomes 'A''B'. An empty lookup leaves Isim as ""; a failed one throws its error.
+      pumaSistem.ResultInfo ri = Load(scn, trn, "Kod='" + m_strKod.ToString().Replace("'", "''") + "'");
+      if (!ri.Success) { throw (ri.Exception); }
   }
 
        /// <summary>

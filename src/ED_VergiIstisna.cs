@@ -41,9 +41,10 @@ namespace pumaEDevlet
     {
       Init();
       m_intKod = Kod;
-      // The integer key is written into the query as a literal. The ResultInfo from Load is
-      // discarded, so a missing row leaves Isim as "".
-      Load(scn, trn, "Kod=" + m_intKod.ToString());
+      // The integer key is written into the query as a literal. A missing row leaves Isim as "";
+      // a failed select throws its error.
+      pumaSistem.ResultInfo ri = Load(scn, trn, "Kod=" + m_intKod.ToString());
+      if (!ri.Success) { throw (ri.Exception); }
   }
 
        public pumaSistem.ResultInfo Load(SqlConnection scn, SqlTransaction trn, string SqlWhere)

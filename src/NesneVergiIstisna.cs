@@ -63,8 +63,9 @@ namespace pumaEDevlet
       m_intKalemNo = KalemNo;
       // The string part of the key has its quotes doubled, and the two numeric parts are written
       // as literals. For example, a key of ("F", 12, 3) gives NesneTip='F' and NesneID=12 and
-      // KalemNo=3. The ResultInfo is discarded, so a missing row leaves the defaults set by Init.
-      Load(scn, trn, "NesneTip='" + m_strNesneTip.ToString().Replace("'", "''") + "' and NesneID=" + m_lngNesneID.ToString() + " and KalemNo=" + m_intKalemNo.ToString());
+      // KalemNo=3. A missing row leaves the defaults set by Init; a failed select throws its error.
+      pumaSistem.ResultInfo ri = Load(scn, trn, "NesneTip='" + m_strNesneTip.ToString().Replace("'", "''") + "' and NesneID=" + m_lngNesneID.ToString() + " and KalemNo=" + m_intKalemNo.ToString());
+      if (!ri.Success) { throw (ri.Exception); }
   }
 
        public pumaSistem.ResultInfo Load(SqlConnection scn, SqlTransaction trn, string SqlWhere)
